@@ -1,5 +1,16 @@
 using GTA.Native;
 
+public enum CamoType
+{
+    GreenCamo   = 0,
+    GoldCamo    = 1,
+    PinkCamo    = 2,
+    ArmyCamo    = 3,
+    LSPDCamo    = 4,
+    OrangeCamo  = 5,
+    PlatinumCamo = 6,
+}
+
 /// <summary>
 /// A weapon stored in a trunk. It holds the hash, the ammo count, the tint and one component hash
 /// per attachment slot, where 0 means the slot is empty.
