@@ -1862,6 +1862,9 @@ public class TheCharacterVehicleMod : Script
                     if (CurrentSaveVehicle != null)
                     {
                         ForgetVehicle(CurrentSaveVehicle);
+                        // The released car is no longer tracked, so the tick does not give it a
+                        // blip again.
+                        if (Michael()) mSaveCar = null; else if (Franklin()) fSaveCar = null; else tSaveCar = null;
                     }
                     file.Save(MAIN_PATH);
 
