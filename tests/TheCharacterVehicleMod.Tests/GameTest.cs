@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using GTA;
+using GTA.Native;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -42,7 +45,43 @@ public abstract class GameTest : IDisposable
         return output.ToString().Substring(at);
     }
 
+    /// <summary>Moves the selection of the menu last printed in menuText to item and accepts it.</summary>
+    protected string Select(string item, string menuText)
+    {
+        string[] lines = menuText.Replace("\r", "").Split('\n');
+        var items = lines.Skip(Array.FindLastIndex(lines, l => l.StartsWith("Menu:")) + 1)
+            .TakeWhile(l => l.StartsWith(" > ") || l.StartsWith("   ") && !l.StartsWith("   Description:")).ToList();
+        int at = items.FindIndex(l => l.StartsWith(" > "));
+        int target = items.FindIndex(l => Regex.Replace(l.Substring(3), @"^\[.\] | \(disabled\)| >>", "") == item);
+        Assert.True(target >= 0, item + " is not in the menu: " + menuText);
+        return Run(Enumerable.Repeat("press FrontendDown", (target - at + items.Count) % items.Count)
+            .Concat(new[] { "press FrontendAccept" }).ToArray());
+    }
+
+    /// <summary>Opens the main menu, selects item and closes the menu again.</summary>
+    protected string SelectInMainMenu(string item)
+    {
+        string output = Select(item, Run("key I"));
+        Run("press FrontendCancel");
+        return output;
+    }
+
+    /// <summary>Saves a new sultan with this plate, tuned by these commands, as the character's car.</summary>
+    protected string SaveCar(string plate, params string[] tuning)
+    {
+        Run("spawn sultan " + plate, "enter");
+        Run(tuning);
+        return SelectInMainMenu("Save Current Vehicle");
+    }
+
+    protected static Vehicle Car(string plate) => World.GetAllVehicles().Single(v => v.NumberPlate == plate);
+
+    protected static bool IsMissionEntity(Vehicle v) => Function.Call<bool>(Hash.IS_ENTITY_A_MISSION_ENTITY, v);
+
     protected static string Ini => File.ReadAllText(IniPath);
+
+    protected static string IniValue(string section, string key) =>
+        Regex.Match(Ini.Replace("\r", ""), @"^\[" + section + @"\][^\[]*?^" + key + "=(.*)$", RegexOptions.Multiline).Groups[1].Value;
 
     protected const string DefaultSettings = "[Settings]\nAutoEnableMod={0}\nModActiveKey=K\nOpenMenuKey={1}\nOpenMenuController1=ScriptPadRight\nOpenMenuController2=ScriptLB\n";
 
