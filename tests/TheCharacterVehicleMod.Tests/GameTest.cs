@@ -19,6 +19,7 @@ public abstract class GameTest : IDisposable
     protected static readonly string LogPath = Path.Combine(Scripts, "ModLog.txt");
     readonly TextWriter console = Console.Out;
     readonly StringWriter output = new StringWriter();
+    string menuShown = "";
 
     protected GameTest()
     {
@@ -42,18 +43,20 @@ public abstract class GameTest : IDisposable
     {
         int at = output.GetStringBuilder().Length;
         foreach (string command in commands) Host.Run(command);
-        return output.ToString().Substring(at);
+        string printed = output.ToString().Substring(at);
+        if (printed.Contains("Menu:")) menuShown = printed;
+        return printed;
     }
 
-    /// <summary>Moves the selection of the menu last printed in menuText to item and accepts it.</summary>
-    protected string Select(string item, string menuText)
+    /// <summary>Moves the selection of the menu printed last to item and accepts it.</summary>
+    protected string Select(string item)
     {
-        string[] lines = menuText.Replace("\r", "").Split('\n');
+        string[] lines = menuShown.Replace("\r", "").Split('\n');
         var items = lines.Skip(Array.FindLastIndex(lines, l => l.StartsWith("Menu:")) + 1)
             .TakeWhile(l => l.StartsWith(" > ") || l.StartsWith("   ") && !l.StartsWith("   Description:")).ToList();
         int at = items.FindIndex(l => l.StartsWith(" > "));
         int target = items.FindIndex(l => Regex.Replace(l.Substring(3), @"^\[.\] | \(disabled\)| >>", "") == item);
-        Assert.True(target >= 0, item + " is not in the menu: " + menuText);
+        Assert.True(target >= 0, item + " is not in the menu: " + menuShown);
         return Run(Enumerable.Repeat("press FrontendDown", (target - at + items.Count) % items.Count)
             .Concat(new[] { "press FrontendAccept" }).ToArray());
     }
@@ -61,7 +64,8 @@ public abstract class GameTest : IDisposable
     /// <summary>Opens the main menu, selects item and closes the menu again.</summary>
     protected string SelectInMainMenu(string item)
     {
-        string output = Select(item, Run("key I"));
+        Run("key I");
+        string output = Select(item);
         Run("press FrontendCancel");
         return output;
     }
