@@ -180,8 +180,9 @@ namespace GTA
         public WeaponHash Hash { get; }
         public int Ammo => owner.Find(Hash)?.Ammo ?? 0;
 
+        /// <summary>The label of a component: "WCT_" and its name, or its number where it has no name here.</summary>
         public static string GetComponentDisplayNameFromHash(WeaponHash hash, WeaponComponent component) =>
-            Enum.IsDefined(typeof(WeaponComponent), component) ? "WCT_" + component.ToString().ToUpperInvariant() : "WCT_INVALID";
+            "WCT_" + component.ToString().ToUpperInvariant();
     }
 
     public class WeaponCollection

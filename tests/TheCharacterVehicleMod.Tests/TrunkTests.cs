@@ -10,12 +10,12 @@ public class TrunkTests : GameTest
     static bool HasComponent(WeaponHash weapon, WeaponComponent component) =>
         Function.Call<bool>(Hash.HAS_PED_GOT_WEAPON_COMPONENT, Player.Handle, (uint)weapon, (uint)component);
 
-    /// <summary>A saved car, the player behind it carrying a suppressed pistol (tint 3) and a knife in hand.</summary>
+    /// <summary>A saved car, the player behind it carrying a pistol (tint 3, suppressor, extended clip) and a knife in hand.</summary>
     void StandBehindTheSaveCar()
     {
         Start(Settings("True"));
         SaveCar("MYCAR001");
-        Run("exit", "give Pistol 60 3 Suppressor3", "give Knife 1", "walk 0 1.5 0");
+        Run("exit", "give Pistol 60 3 Suppressor3 " + (uint)ClipHash.PistolClip02, "give Knife 1", "walk 0 1.5 0");
     }
 
     string OpenTrunk() => Run("press Context");
@@ -74,6 +74,7 @@ public class TrunkTests : GameTest
         Assert.Contains("Ammo:\t\t60", chosen);
         Assert.Contains("Suppressor:\tYes", chosen);
         Assert.Contains("Scope:\t\tNone", chosen);
+        Assert.Contains("Custom Clip:\tYes", chosen);
         Assert.Contains("Flashlight:\tNone", chosen);
         Assert.DoesNotContain("   Pistol", chosen.Substring(chosen.LastIndexOf("Menu:")));
         Assert.True(HasComponent(WeaponHash.Pistol, WeaponComponent.Suppressor3));
