@@ -191,7 +191,7 @@ namespace GTA
         {
             public int Ammo, Tint;
             public readonly HashSet<uint> Components = new HashSet<uint>();
-            public override string ToString() => $"ammo {Ammo} tint {Tint}" + (Components.Count > 0 ? " components " + string.Join(",", Components.Select(c => Enum.IsDefined(typeof(WeaponComponent), c) ? ((WeaponComponent)c).ToString() : c.ToString())) : "");
+            public override string ToString() => $"ammo {Ammo} tint {Tint}" + (Components.Count > 0 ? " components " + string.Join(",", Components.Select(c => (WeaponComponent)c)) : "");
         }
 
         internal readonly Dictionary<WeaponHash, State> Carried = new Dictionary<WeaponHash, State> { { WeaponHash.Unarmed, new State() } };

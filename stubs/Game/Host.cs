@@ -19,8 +19,6 @@ namespace GTA
         /// <summary>Raised after every script's Tick: what is drawn this frame is shown then.</summary>
         public static event Action FrameEnd;
 
-        public static IReadOnlyList<Script> Scripts => scripts;
-
         static void Main()
         {
             string folder = AppDomain.CurrentDomain.BaseDirectory;

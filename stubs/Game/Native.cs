@@ -104,7 +104,6 @@ namespace GTA.Native
         internal int Int => Value is Entity e ? e.Handle : Value is Blip b ? b.Handle : Value is uint u ? unchecked((int)u) : Convert.ToInt32(Value);
         internal uint UInt => unchecked((uint)Int);
         internal bool Bool => Convert.ToBoolean(Value);
-        internal float Float => Convert.ToSingle(Value);
     }
 
     public static class Function

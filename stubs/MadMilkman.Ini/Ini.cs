@@ -19,21 +19,14 @@ namespace MadMilkman.Ini
 
         public void Load(string filePath)
         {
-            data = Parser().ReadFile(filePath);
+            data = new FileIniDataParser().ReadFile(filePath);
             Sections = new IniSectionCollection(data);
         }
 
         public void Save(string filePath)
         {
             data.Configuration.AssigmentSpacer = "";
-            Parser().WriteFile(filePath, data, new UTF8Encoding(false));
-        }
-
-        static FileIniDataParser Parser()
-        {
-            var parser = new FileIniDataParser();
-            parser.Parser.Configuration.AssigmentSpacer = "";
-            return parser;
+            new FileIniDataParser().WriteFile(filePath, data, new UTF8Encoding(false));
         }
     }
 
