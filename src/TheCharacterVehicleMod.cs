@@ -953,7 +953,7 @@ public class TheCharacterVehicleMod : Script
                                     if (IsStoryVehicle(v))
                                     {
                                         RemoveVehicle(v);
-                                        while (v != null) { Yield(); }
+                                        continue;
                                     }
 
                                     // Matching uses only the plate text, so any vehicle of the
@@ -980,9 +980,8 @@ public class TheCharacterVehicleMod : Script
                                                     tSaveCar = v;
                                                     break;
                                             }
-                                            // GetInventory appends to the in-memory trunk, so it
-                                            // must run only once per adoption. The
-                                            // CurrentSaveVehicle null check above ensures that.
+                                            // GetInventory runs once per adoption, because of the
+                                            // CurrentSaveVehicle null check above.
                                             GetInventory(charName);
                                         }
                                     }
@@ -1386,9 +1385,10 @@ public class TheCharacterVehicleMod : Script
     /// </summary>
     private void ConfigureNewVehicle(string sectionName, Vehicle originalVehicle, Vehicle newVehicle)
     {
-        // The method exits when a save car already exists, so it never creates a second car for
-        // the same character.
-        if (CurrentSaveVehicle != null) return;
+        // The method exits when a save car that is still a mission entity exists, so it never
+        // creates a second car for the same character. A tracked car that lost that flag is
+        // released and replaced, as TrySpawnVehicle expects.
+        if (CurrentSaveVehicle != null && IsMissionVehicle(CurrentSaveVehicle)) return;
 
         bool needToAssignDriver = false;
         Vector3 tempPos = originalVehicle.Position;
@@ -1406,6 +1406,7 @@ public class TheCharacterVehicleMod : Script
                     if (PlayerPed.CurrentVehicle == originalVehicle)
                         needToAssignDriver = true;
 
+                    ForgetVehicle(CurrentSaveVehicle);
                     RemoveVehicle(originalVehicle);
 
                     VehicleHash hash = (VehicleHash)(int)(uint)double.Parse(characterMain.Keys["VehicleHash"].Value);
@@ -1641,8 +1642,8 @@ public class TheCharacterVehicleMod : Script
     }
 
     /// <summary>
-    /// Saved weapons are appended to the current trunk. A weapon the player is already carrying is
-    /// skipped and reported, so it is not duplicated.
+    /// Saved weapons are appended to the current trunk. A weapon the trunk already holds is skipped,
+    /// and one the player is already carrying is skipped and reported, so neither is duplicated.
     /// </summary>
     private void GetInventory(string charName)
     {
@@ -1729,6 +1730,8 @@ public class TheCharacterVehicleMod : Script
                             weapon.Grip = w_grip;
                             weapon.Scope = w_scope;
                             weapon.Suppressor = w_suppressor;
+
+                            if (CurrentInventory().Inventory.Exists(stored => stored.Hash == w_hash)) continue;
 
                             // Unarmed entries from those extra indices are added only when the
                             // player lacks Unarmed. The else branch does not flag them.

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading.Tasks;
 using GTA;
 using GTA.Native;
 using Xunit;
@@ -141,6 +142,20 @@ public class SaveCarTests : GameTest
         Assert.False(Car("OTHER001").CurrentBlip.Exists());
         Assert.Contains("colour 3 \"Personal Vehicle\"", Run("show"));
         Assert.Equal("Personal Vehicle", Car("MYCAR001").CurrentBlip.Name);
+
+        Run("walk 0 -100 0");
+        SelectInMainMenu("Spawn Saved Vehicle");
+        Assert.Contains(World.GetAllVehicles(), v => v.NumberPlate == "MYCAR001" && v.Position.Y < -50 && IsMissionEntity(v));
+        Assert.Single(World.GetAllVehicles(), v => v.CurrentBlip.Exists());
+    }
+
+    [Fact]
+    public void StoryModelCarWithTheSavedPlateIsDeletedAndNotAdopted()
+    {
+        Start(Settings("True") + "[Michael]\nVehicleHash=" + (uint)VehicleHash.Buffalo2 + "\nPlateNumber=MYCAR001\n");
+
+        Assert.True(Task.Run(() => Run("spawn buffalo2 MYCAR001")).Wait(10000), "the tick hangs");
+        Assert.Empty(World.GetAllVehicles());
     }
 
     [Fact]

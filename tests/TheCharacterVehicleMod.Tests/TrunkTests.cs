@@ -146,6 +146,23 @@ public class TrunkTests : GameTest
     }
 
     [Fact]
+    public void RespawnedSaveCarKeepsOneOfEachSavedWeapon()
+    {
+        StandBehindTheSaveCar();
+        OpenTrunk();
+        Select("Store All Weapons");
+        Select("Save All Weapons");
+        Run("press FrontendCancel", "set health 0", "walk 0 -3 0");
+
+        SelectInMainMenu("Spawn Saved Vehicle");
+        Run("walk 0 1.5 0");
+        OpenTrunk();
+        Select("Save All Weapons");
+        Assert.NotEqual("", IniValue("MichaelWeapons", "Weapon1"));
+        Assert.Equal("", IniValue("MichaelWeapons", "Weapon2"));
+    }
+
+    [Fact]
     public void SpawnedSaveCarLeavesCarriedWeaponsOutOfTheTrunk()
     {
         StandBehindTheSaveCar();
