@@ -150,11 +150,12 @@ public class SaveCarTests : GameTest
     }
 
     [Fact]
-    public void StoryModelCarWithTheSavedPlateIsDeletedAndNotAdopted()
+    public async Task StoryModelCarWithTheSavedPlateIsDeletedAndNotAdopted()
     {
         Start(Settings("True") + "[Michael]\nVehicleHash=" + (uint)VehicleHash.Buffalo2 + "\nPlateNumber=MYCAR001\n");
 
-        Assert.True(Task.Run(() => Run("spawn buffalo2 MYCAR001")).Wait(10000), "the tick hangs");
+        Task spawn = Task.Run(() => Run("spawn buffalo2 MYCAR001"));
+        Assert.Same(spawn, await Task.WhenAny(spawn, Task.Delay(10000)));
         Assert.Empty(World.GetAllVehicles());
     }
 
