@@ -19,7 +19,7 @@ public class CustomWeapon
 {
     private WeaponHash hash;
     private int ammo;
-    private CamoType clothing;
+    private CamoType camo;
 
     private uint suppressor;
     private uint scope;
@@ -106,8 +106,8 @@ public class CustomWeapon
 
     public CamoType Camo
     {
-        get { return this.clothing; }
-        set { this.clothing = value; }
+        get { return this.camo; }
+        set { this.camo = value; }
     }
 
     public uint Suppressor
