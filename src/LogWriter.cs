@@ -35,7 +35,7 @@ public class LogWriter
                 // [Error] line entirely.
                 string errorMessage = e != null ? e.ToString().Replace(Environment.NewLine, " ") : "";
 
-                string finalIssue = AddTimeStampAndLineBreak(issue);
+                string finalIssue = AddTimeStamp(issue);
 
                 if (addLineToLog)
                 {
@@ -94,13 +94,11 @@ public class LogWriter
         return value;
     }
 
-    static string AddTimeStampAndLineBreak(string log)
+    static string AddTimeStamp(string log)
     {
         // The "hh" and "tt" format gives 12-hour time with AM/PM. A message logged at 14:05:09 on
         // 3 July 2024 reads "070324-02:05:09 PM message".
-        string logWithTimeStamp = DateTime.Now.ToString("MMddyy-hh:mm:ss tt ") + log;
-
-        return logWithTimeStamp;
+        return DateTime.Now.ToString("MMddyy-hh:mm:ss tt ") + log;
     }
 
     /// <summary>
