@@ -451,7 +451,7 @@ public class TheCharacterVehicleMod : Script
         // replacement runs.
         if (modActive)
         {
-            RemeberUnsavedVeh();
+            RememberUnsavedVeh();
             CheckVehicleHealth();
             CheckForTrunks();
 
@@ -526,8 +526,8 @@ public class TheCharacterVehicleMod : Script
     /// </summary>
     private void CheckForTrunks()
     {
-        var playerVehicle = PlayerPed.IsInVehicle();
-        if (playerVehicle == true)
+        var playerInVehicle = PlayerPed.IsInVehicle();
+        if (playerInVehicle == true)
         {
             if (removedHelpText == false)
             {
@@ -538,7 +538,7 @@ public class TheCharacterVehicleMod : Script
                 return;
             }
         }
-        else if (playerVehicle == false)
+        else if (playerInVehicle == false)
         {
             if ((trunkMenu.Visible == false || trunkWeaponMenu.Visible == true) && menuPool.IsAnyMenuOpen() == false)
             {
@@ -879,7 +879,7 @@ public class TheCharacterVehicleMod : Script
     /// This runs every frame while the mod is active. Exceptions are reported instead of stopping
     /// the tick.
     /// </summary>
-    private void RemeberUnsavedVeh()
+    private void RememberUnsavedVeh()
     {
         try
         {
