@@ -404,8 +404,7 @@ public class TheCharacterVehicleMod : Script
     /// </summary>
     private void OnTick(object sender, EventArgs e)
     {
-        // This while loop always returns on its first pass, so in practice it acts as an if.
-        while (Game.IsLoading || IsInMission)
+        if (Game.IsLoading || IsInMission)
         {
             if (CurrentSaveVehicle != null)
             {
@@ -842,8 +841,7 @@ public class TheCharacterVehicleMod : Script
                     v.ClassType != VehicleClass.Trains &&
                     v.ClassType != VehicleClass.Service)
                 {
-                    Vehicle dummyVeh = v;
-                    ReadINIAndConfigureVehicle(characterInitial, dummyVeh);
+                    ReadINIAndConfigureVehicle(characterInitial, v);
                     break;
                 }
                 else
@@ -1294,7 +1292,7 @@ public class TheCharacterVehicleMod : Script
     {
         if (v == null) return;
         IniSection characterMain = file.Sections[sectionName];
-        if ((characterMain) == null) characterMain = file.Sections.Add(sectionName);
+        if (characterMain == null) characterMain = file.Sections.Add(sectionName);
         // The model hash is written as a signed int and read back through the double, uint and int
         // parse in ConfigureNewVehicle.
         if (characterMain.Keys.Contains("VehicleHash")) characterMain.Keys["VehicleHash"].Value = v.Model.GetHashCode().ToString(); else characterMain.Keys.Add("VehicleHash", v.Model.GetHashCode().ToString());
@@ -1419,7 +1417,7 @@ public class TheCharacterVehicleMod : Script
                         Script.Yield();
                     }
 
-                    newVehicle = World.CreateVehicle((Model)hash, tempPos);
+                    newVehicle = World.CreateVehicle(model, tempPos);
                     switch (sectionName)
                     {
                         case "Michael":
@@ -1825,7 +1823,7 @@ public class TheCharacterVehicleMod : Script
 
     private bool IsMissionVehicle(Vehicle v)
     {
-        return Function.Call<bool>(Hash.IS_ENTITY_A_MISSION_ENTITY, (Entity)v);
+        return Function.Call<bool>(Hash.IS_ENTITY_A_MISSION_ENTITY, v);
     }
 
     /// <summary>
@@ -1840,7 +1838,7 @@ public class TheCharacterVehicleMod : Script
     {
         // Also true for a null vehicle while any character has no save car, since null equals
         // null.
-        return (v == mSaveCar || v == tSaveCar || v == fSaveCar) ? true : false;
+        return v == mSaveCar || v == tSaveCar || v == fSaveCar;
     }
 
     /// <summary>
@@ -1986,10 +1984,8 @@ public class TheCharacterVehicleMod : Script
     /// </summary>
     private Vector3 TrunkPosition(Vehicle vehicle)
     {
-        Vector3 trunkPosition = new Vector3();
         int trunkIndex = Function.Call<int>(Hash.GET_ENTITY_BONE_INDEX_BY_NAME, vehicle.Handle, "boot");
-        trunkPosition = Function.Call<Vector3>(Hash.GET_WORLD_POSITION_OF_ENTITY_BONE, vehicle.Handle, trunkIndex);
-        return trunkPosition;
+        return Function.Call<Vector3>(Hash.GET_WORLD_POSITION_OF_ENTITY_BONE, vehicle.Handle, trunkIndex);
     }
 
     /// <summary>
@@ -2068,20 +2064,18 @@ public class TheCharacterVehicleMod : Script
             bool validComp = Function.Call<bool>(Hash.DOES_WEAPON_TAKE_WEAPON_COMPONENT, (uint)weapon.Hash, comp);
             if (validComp)
             {
-                bool hasComp = Function.Call<bool>(Hash.HAS_PED_GOT_WEAPON_COMPONENT, Game.Player.Character.Handle, (uint)weapon.Hash, comp);
+                bool hasComp = Function.Call<bool>(Hash.HAS_PED_GOT_WEAPON_COMPONENT, PlayerPed.Handle, (uint)weapon.Hash, comp);
                 if (!hasComp)
                 {
-                    Function.Call(Hash.GIVE_WEAPON_COMPONENT_TO_PED, Game.Player.Character.Handle, (uint)weapon.Hash, comp);
+                    Function.Call(Hash.GIVE_WEAPON_COMPONENT_TO_PED, PlayerPed.Handle, (uint)weapon.Hash, comp);
                 }
             }
         }
 
-        int camo = (int)weapon.Camo;
-        Function.Call(Hash.SET_PED_WEAPON_TINT_INDEX, Game.Player.Character.Handle, (uint)weapon.Hash, camo);
+        Function.Call(Hash.SET_PED_WEAPON_TINT_INDEX, PlayerPed.Handle, (uint)weapon.Hash, (int)weapon.Camo);
 
-        int ammo = weapon.Ammo;
         // Ammo is set last because Give added the weapon with 0 rounds.
-        Function.Call(Hash.SET_PED_AMMO, PlayerPed.Handle, weapon.Hash.GetHashCode(), ammo);
+        Function.Call(Hash.SET_PED_AMMO, PlayerPed.Handle, weapon.Hash.GetHashCode(), weapon.Ammo);
     }
 
     /// <summary>
