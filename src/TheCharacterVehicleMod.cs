@@ -1330,10 +1330,8 @@ public class TheCharacterVehicleMod : Script
         if (characterMain.Keys.Contains("WheelType")) characterMain.Keys["WheelType"].Value = v.WheelType.ToString(); else characterMain.Keys.Add("WheelType", v.WheelType.ToString());
         if (characterMain.Keys.Contains("BackWheels")) characterMain.Keys["BackWheels"].Value = v.GetMod(VehicleMod.BackWheels).ToString(); else characterMain.Keys.Add("BackWheels", v.GetMod(VehicleMod.BackWheels).ToString());
         if (characterMain.Keys.Contains("FrontWheels")) characterMain.Keys["FrontWheels"].Value = v.GetMod(VehicleMod.FrontWheels).ToString(); else characterMain.Keys.Add("FrontWheels", v.GetMod(VehicleMod.FrontWheels).ToString());
-        // Mod slots 23 and 24 are the front and rear wheel slots, which match the FrontWheels and
-        // BackWheels mods.
-        if (characterMain.Keys.Contains("FrontWheelVariation")) characterMain.Keys["FrontWheelVariation"].Value = Function.Call<bool>(Hash.GET_VEHICLE_MOD_VARIATION, v, 23).ToString(); else characterMain.Keys.Add("FrontWheelVariation", Function.Call<bool>(Hash.GET_VEHICLE_MOD_VARIATION, v, 23).ToString());
-        if (characterMain.Keys.Contains("BackWheelVariation")) characterMain.Keys["BackWheelVariation"].Value = Function.Call<bool>(Hash.GET_VEHICLE_MOD_VARIATION, v, 24).ToString(); else characterMain.Keys.Add("BackWheelVariation", Function.Call<bool>(Hash.GET_VEHICLE_MOD_VARIATION, v, 24).ToString());
+        if (characterMain.Keys.Contains("FrontWheelVariation")) characterMain.Keys["FrontWheelVariation"].Value = Function.Call<bool>(Hash.GET_VEHICLE_MOD_VARIATION, v, (int)VehicleMod.FrontWheels).ToString(); else characterMain.Keys.Add("FrontWheelVariation", Function.Call<bool>(Hash.GET_VEHICLE_MOD_VARIATION, v, (int)VehicleMod.FrontWheels).ToString());
+        if (characterMain.Keys.Contains("BackWheelVariation")) characterMain.Keys["BackWheelVariation"].Value = Function.Call<bool>(Hash.GET_VEHICLE_MOD_VARIATION, v, (int)VehicleMod.BackWheels).ToString(); else characterMain.Keys.Add("BackWheelVariation", Function.Call<bool>(Hash.GET_VEHICLE_MOD_VARIATION, v, (int)VehicleMod.BackWheels).ToString());
         if (characterMain.Keys.Contains("WheelColor")) characterMain.Keys["WheelColor"].Value = v.RimColor.ToString(); else characterMain.Keys.Add("WheelColor", v.RimColor.ToString());
         // The key name and the property have opposite meanings, but the same property is written
         // here and read back, so the round trip is preserved.
