@@ -1663,7 +1663,7 @@ public class TheCharacterVehicleMod : Script
                         {
                             WeaponHash w_hash = WeaponHash.Unarmed;
                             int w_ammo = 0;
-                            int w_camo = 0;
+                            CamoType w_camo = 0;
                             uint w_finish = 0u;
                             uint w_suppressor = 0u;
                             uint w_scope = 0u;
@@ -1685,7 +1685,7 @@ public class TheCharacterVehicleMod : Script
 
                             if (characterWeapons.Keys.Contains(format + "Camo"))
                             {
-                                w_camo = (int)Enum.Parse(typeof(CamoType), characterWeapons.Keys[format + "Camo"].Value);
+                                w_camo = (CamoType)Enum.Parse(typeof(CamoType), characterWeapons.Keys[format + "Camo"].Value);
                             }
 
                             if (characterWeapons.Keys.Contains(format + "Finish"))
@@ -1719,7 +1719,7 @@ public class TheCharacterVehicleMod : Script
                             }
 
                             CustomWeapon weapon = new CustomWeapon(w_hash, w_ammo);
-                            weapon.Camo = (CamoType)w_camo;
+                            weapon.Camo = w_camo;
                             weapon.Clip = w_clip;
                             weapon.Finish = w_finish;
                             weapon.Flashlight = w_flashlight;
